@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
+using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -46,9 +46,9 @@ namespace IXVEVO.SCCM.HPSMInterface.Resources
             {
                 throw new InvalidOperationException(ServerUrlSetting + " is not set.");
             }
-            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            using (var client = new HttpClient())
             {
-                return Parse(await client.DownloadStringTaskAsync(url).ConfigureAwait(false));
+                return Parse(await client.GetStringAsync(url).ConfigureAwait(false));
             }
         }
 
