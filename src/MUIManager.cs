@@ -75,14 +75,14 @@ namespace IXVEVO.SCCM.HPSMInterface.Resources
 
             // The built-in table answers null for unknown entries. For example, "Device Settings"
             // becomes "keydevicesettings", which the table holds.
-            string tempLookupKey = StringKeyMap.ResourceManager.GetString(match);
-            if (tempLookupKey != null)
+            string mappedKey = StringKeyMap.ResourceManager.GetString(match);
+            if (mappedKey != null)
             {
                 // If the table maps the key but the dictionary lacks the target, the normalised
                 // key is not tried; the naming patterns below are.
-                if (_LangDictionary.ContainsKey(tempLookupKey))
+                if (_LangDictionary.ContainsKey(mappedKey))
                 {
-                    return _LangDictionary[tempLookupKey];
+                    return _LangDictionary[mappedKey];
                 }
             }else if (_LangDictionary.ContainsKey(match))
             {
@@ -92,46 +92,46 @@ namespace IXVEVO.SCCM.HPSMInterface.Resources
             // The patterns use the raw key, spaces included, and are always lowercased. This means
             // the dictionary keys must be lowercase to match. For example, "High" gives
             // "highdisplaytext".
-            string suffix = string.Format(@"{0}DISPLAYTEXT", key).ToLower();
-            if (_LangDictionary.ContainsKey(suffix))
+            string patternKey = string.Format(@"{0}DISPLAYTEXT", key).ToLower();
+            if (_LangDictionary.ContainsKey(patternKey))
             {
-                return _LangDictionary[suffix];
+                return _LangDictionary[patternKey];
             }
 
-            suffix = string.Format(@"AI{0}", key).ToLower();
-            if (_LangDictionary.ContainsKey(suffix))
+            patternKey = string.Format(@"AI{0}", key).ToLower();
+            if (_LangDictionary.ContainsKey(patternKey))
             {
-                return _LangDictionary[suffix];
+                return _LangDictionary[patternKey];
             }
 
-            suffix = string.Format(@"StringRecommendations{0}", key).ToLower();
-            if (_LangDictionary.ContainsKey(suffix))
+            patternKey = string.Format(@"StringRecommendations{0}", key).ToLower();
+            if (_LangDictionary.ContainsKey(patternKey))
             {
-                return _LangDictionary[suffix];
+                return _LangDictionary[patternKey];
             }
 
-            suffix = string.Format(@"{0}SEVERITYDISPLAYTEXT", key).ToLower();
-            if (_LangDictionary.ContainsKey(suffix))
+            patternKey = string.Format(@"{0}SEVERITYDISPLAYTEXT", key).ToLower();
+            if (_LangDictionary.ContainsKey(patternKey))
             {
-                return _LangDictionary[suffix];
+                return _LangDictionary[patternKey];
             }
 
-            suffix = string.Format(@"{0}REASONDISPLAYTEXT", key).ToLower();
-            if (_LangDictionary.ContainsKey(suffix))
+            patternKey = string.Format(@"{0}REASONDISPLAYTEXT", key).ToLower();
+            if (_LangDictionary.ContainsKey(patternKey))
             {
-                return _LangDictionary[suffix];
+                return _LangDictionary[patternKey];
             }
 
-            suffix = string.Format(@"CHOICE{0}DISPLAYTEXT", key).ToLower();
-            if (_LangDictionary.ContainsKey(suffix))
+            patternKey = string.Format(@"CHOICE{0}DISPLAYTEXT", key).ToLower();
+            if (_LangDictionary.ContainsKey(patternKey))
             {
-                return _LangDictionary[suffix];
+                return _LangDictionary[patternKey];
             }
 
-            suffix = string.Format(@"{0}TASKDETAIL", key).ToLower();
-            if (_LangDictionary.ContainsKey(suffix))
+            patternKey = string.Format(@"{0}TASKDETAIL", key).ToLower();
+            if (_LangDictionary.ContainsKey(patternKey))
             {
-                return _LangDictionary[suffix];
+                return _LangDictionary[patternKey];
             }
 
             // Unresolved keys come back unchanged, so the screen shows the key itself.
@@ -173,15 +173,15 @@ namespace IXVEVO.SCCM.HPSMInterface.Resources
 
             // The format should hold {0}. For example, format "{0}Status" with key "Pass" gives
             // "passstatus".
-            string tempKeyStr = string.Format(format, key);
+            string formattedKey = string.Format(format, key);
             string result = string.Empty;
             // Hard-coded texts take priority over both the dictionary and the format.
             result = GetMissingStringFromHPSM(key);
             if (result == string.Empty)
             {
-                if (_LangDictionary.ContainsKey(tempKeyStr.ToLower()))
+                if (_LangDictionary.ContainsKey(formattedKey.ToLower()))
                 {
-                    result = _LangDictionary[tempKeyStr.ToLower()];
+                    result = _LangDictionary[formattedKey.ToLower()];
                 }
                 else
                 {
