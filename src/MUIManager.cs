@@ -71,7 +71,7 @@ namespace IXVEVO.SCCM.HPSMInterface.Resources
             string removedSpacesKey = Regex.Replace(key.ToLower(), @"\s+", "");
 
             // remove special characters from the string
-            string match = "key" + new string((removedSpacesKey).Where(c => char.IsLetter(c) || char.IsNumber(c)).ToArray());
+            string match = "key" + new string(removedSpacesKey.Where(c => char.IsLetter(c) || char.IsNumber(c)).ToArray());
 
             // The built-in table answers null for unknown entries. For example, "Device Settings"
             // becomes "keydevicesettings", which the table holds.
@@ -174,9 +174,8 @@ namespace IXVEVO.SCCM.HPSMInterface.Resources
             // The format should hold {0}. For example, format "{0}Status" with key "Pass" gives
             // "passstatus".
             string formattedKey = string.Format(format, key);
-            string result = string.Empty;
             // Hard-coded texts take priority over both the dictionary and the format.
-            result = GetMissingStringFromHPSM(key);
+            string result = GetMissingStringFromHPSM(key);
             if (result == string.Empty)
             {
                 if (_LangDictionary.ContainsKey(formattedKey.ToLower()))

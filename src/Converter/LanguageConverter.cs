@@ -18,7 +18,7 @@ namespace IXVEVO.SCCM.HPSMInterface.Resources.Converter
             }
 
             string val = value.ToString();
-            string ret = string.Empty;
+            string ret;
             if (parameter != null)
             {
                 // The parameter becomes the format string passed to the two-argument lookup.
